@@ -1,0 +1,45 @@
+using System;
+using HarmonyLib;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace CollectionQualityOfLife
+{
+    public class CardClickHandler : MonoBehaviour, IPointerClickHandler
+    {
+        public Item MyItem;
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            SearchBar.ClosePopups();
+            if (MyItem != null) InfoPanel.Show(MyItem);
+        }
+    }
+
+    [HarmonyPatch(typeof(CollectionCard), "Populate", new Type[] { typeof(Item), typeof(bool), typeof(bool) })]
+    internal static class CardPopulatePatch
+    {
+        [HarmonyPostfix]
+        private static void Postfix(CollectionCard __instance, Item item)
+        {
+            if (__instance == null || item == null) return;
+            CardClickHandler handler = __instance.GetComponent<CardClickHandler>();
+            if (handler == null) handler = __instance.gameObject.AddComponent<CardClickHandler>();
+            handler.MyItem = item;
+        }
+    }
+
+    [HarmonyPatch(typeof(CollectionCanvasController), "CloseMenu")]
+    internal static class ControllerClosePatch
+    {
+        [HarmonyPostfix]
+        private static void Postfix()
+        {
+            InfoPanel.Hide();
+            SearchBar.ClosePopups();
+        }
+    }
+
+}
