@@ -813,19 +813,4 @@ namespace CollectionQualityOfLife
             InfoPanel.Hide();
         }
     }
-
-    /// <summary>
-    /// Every redraw closes the detail panel, so it never shows an item from a previous page or
-    /// filter, and re-checks that the bar is present.
-    /// </summary>
-    [HarmonyPatch(typeof(CollectionCanvasController), "Populate")]
-    internal static class ControllerPopulatePatch
-    {
-        [HarmonyPostfix]
-        private static void Postfix(CollectionCanvasController __instance)
-        {
-            InfoPanel.Hide();
-            SearchBar.EnsureBuilt(__instance);
-        }
-    }
 }

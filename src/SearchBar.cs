@@ -21,9 +21,9 @@ namespace CollectionQualityOfLife
         private static CollectionCanvasController _controller;
         private static bool _built;
 
-        private static readonly Color NormalBg = new Color(0f, 0f, 0f, 0.55f);
+        internal static readonly Color NormalBg = new Color(0f, 0f, 0f, 0.55f);
         private static readonly Color FocusBg = new Color(0.16f, 0.13f, 0.05f, 0.92f);
-        private static readonly Color Accent = new Color(1f, 0.8f, 0.35f, 1f);
+        internal static readonly Color Accent = new Color(1f, 0.8f, 0.35f, 1f);
         private static readonly HashSet<int> _closeFeelChecked = new HashSet<int>();
         private static readonly HashSet<int> _vanillaDropdownHidden = new HashSet<int>();
 
@@ -505,7 +505,7 @@ namespace CollectionQualityOfLife
             _controller.Populate();
         }
 
-        private static GameObject MakeLabel(Transform parent, string name, TMP_FontAsset font, string text)
+        internal static GameObject MakeLabel(Transform parent, string name, TMP_FontAsset font, string text)
         {
             GameObject obj = new GameObject(name, typeof(RectTransform));
             obj.transform.SetParent(parent, false);
