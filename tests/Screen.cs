@@ -1,6 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using CollectionQualityOfLife;
+using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -62,6 +63,10 @@ namespace CollectionQualityOfLife.Tests
         public static void Click(this CollectionCanvasController controller, string path) => EventSystem.current.Click(controller.Get(path));
 
         public static void Type(this CollectionCanvasController controller, string text) => controller.Get("CollectionQualityOfLifeBar").GetComponent<TMP_InputField>().text = text;
+
+        /// <summary>The names in the controller's item list, over all pages.</summary>
+        public static string[] Items(this CollectionCanvasController controller) =>
+            Traverse.Create(controller).Field("_itemsToDisplay").GetValue<List<Item>>().Select(i => i.Name).ToArray();
 
         /// <summary>The names on the shown cards.</summary>
         public static string[] Cards(this CollectionCanvasController controller) =>
