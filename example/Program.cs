@@ -1,5 +1,5 @@
 // Does the host's part for the mod: MelonLoader's (load it) and the game's (a sample save, the
-// collection screen opened, input events read as lines from standard input).
+// collection screen opened, input events read as lines from standard input, half a second of frames after each).
 //   type TEXT    types TEXT into the search field, a key at a time
 //   click NAME   clicks the active object of that name or path, e.g. ShowDropdownPopup/Option2
 // After each line it prints what the screen shows.
@@ -60,6 +60,7 @@ internal static class Program
                 Console.WriteLine("Unknown command: " + parts[0] + " (use type TEXT or click NAME)");
                 continue;
             }
+            MonoBehaviour.RunFrames(30);
             Print(controller.transform);
         }
     }

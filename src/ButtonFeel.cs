@@ -22,6 +22,16 @@ namespace CollectionQualityOfLife
             }
         }
 
+        // Hiding the button (as its own click often does) stops the pop part-way; put the size back.
+        private void OnDisable()
+        {
+            _pop = null;
+            if (_rt != null)
+            {
+                _rt.localScale = Vector3.one;
+            }
+        }
+
         public void OnPointerEnter(PointerEventData eventData)
         {
             _hovered = true;

@@ -24,7 +24,21 @@ namespace CollectionQualityOfLife.Tests
             feel.OnPointerUp(null);
             Assert.Equal(new Vector2(-350f, 14f), rt.anchoredPosition);
             Assert.Equal(releases + 1, sound.Releases);
+            Assert.True(rt.localScale.x > 1f);
+            MonoBehaviour.RunFrames(30);
             Assert.Equal(Vector3.one, rt.localScale);
+        }
+
+        [Fact]
+        public void AnOptionHiddenByItsOwnClickIsBackToSizeWhenShownAgain()
+        {
+            CollectionCanvasController controller = Screen.Open();
+            controller.Click("ShowDropdown");
+            controller.Click("ShowDropdownPopup/Option1");
+            MonoBehaviour.RunFrames(30);
+            controller.Click("ShowDropdown");
+
+            Assert.Equal(Vector3.one, controller.Get("ShowDropdownPopup/Option1").transform.localScale);
         }
 
         [Fact]

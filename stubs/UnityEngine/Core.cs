@@ -49,7 +49,16 @@ namespace UnityEngine
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public void SetActive(bool value) => activeSelf = value;
+        /// <summary>Hiding a shown object disables its behaviours, as the engine does: their coroutines stop and OnDisable is called.</summary>
+        public void SetActive(bool value)
+        {
+            MonoBehaviour[] disabled = !value && activeInHierarchy ? GetComponentsInChildren<MonoBehaviour>(false) : new MonoBehaviour[0];
+            activeSelf = value;
+            foreach (MonoBehaviour behaviour in disabled)
+            {
+                behaviour.Disable();
+            }
+        }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -59,16 +68,22 @@ namespace UnityEngine
             Component component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             _components.Add(component);
-            for (Type t = type; t != null; t = t.BaseType)
+            SendMessage(component, "Awake");
+            return component;
+        }
+
+        /// <summary>Calls the component's own method of that name, if it has one.</summary>
+        internal static void SendMessage(Component component, string methodName)
+        {
+            for (Type t = component.GetType(); t != null; t = t.BaseType)
             {
-                MethodInfo awake = t.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (awake != null)
+                MethodInfo method = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (method != null)
                 {
-                    awake.Invoke(component, null);
+                    method.Invoke(component, null);
                     break;
                 }
             }
-            return component;
         }
 
         public T GetComponent<T>() => _components.OfType<T>().FirstOrDefault();
@@ -162,17 +177,48 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        /// <summary>Runs the coroutine through, one frame of Time.unscaledDeltaTime for each step.</summary>
+        private static readonly List<(MonoBehaviour Owner, Coroutine Coroutine, IEnumerator Routine)> _running = new List<(MonoBehaviour, Coroutine, IEnumerator)>();
+
+        /// <summary>Runs the coroutine's first step now and each later step in a frame of RunFrames, as the engine does.</summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             Coroutine coroutine = new Coroutine();
-            while (!coroutine.Stopped && routine.MoveNext())
+            if (routine.MoveNext())
             {
+                _running.Add((this, coroutine, routine));
             }
             return coroutine;
         }
 
         public void StopCoroutine(Coroutine routine) => routine.Stopped = true;
+
+        internal void Disable()
+        {
+            foreach ((MonoBehaviour owner, Coroutine coroutine, IEnumerator _) in _running)
+            {
+                if (owner == this)
+                {
+                    coroutine.Stopped = true;
+                }
+            }
+            GameObject.SendMessage(this, "OnDisable");
+        }
+
+        /// <summary>The stand-in's player loop: each frame steps every running coroutine once.</summary>
+        public static void RunFrames(int count)
+        {
+            for (int frame = 0; frame < count; frame++)
+            {
+                _running.RemoveAll(r => r.Coroutine.Stopped);
+                foreach ((MonoBehaviour _, Coroutine coroutine, IEnumerator routine) in _running.ToArray())
+                {
+                    if (!coroutine.Stopped && !routine.MoveNext())
+                    {
+                        coroutine.Stopped = true;
+                    }
+                }
+            }
+        }
     }
 
     public static class Time
