@@ -30,7 +30,7 @@ namespace CollectionQualityOfLife
             if (_caption != null)
             {
                 _caption.text = text;
-                _caption.color = highlight ? new Color(1f, 0.8f, 0.35f, 1f) : Color.white;
+                _caption.color = highlight ? SearchBar.Accent : Color.white;
             }
         }
 

@@ -453,7 +453,7 @@ namespace CollectionQualityOfLife
             resetRT.anchoredPosition = new Vector2(0f, -4f - options.Length * itemHeight);
 
             Image resetBg = resetObj.AddComponent<Image>();
-            resetBg.color = new Color(1f, 0.8f, 0.35f, 0.10f);
+            resetBg.color = new Color(Accent.r, Accent.g, Accent.b, 0.10f);
             resetBg.raycastTarget = true;
 
             Button resetBtn = resetObj.AddComponent<Button>();
