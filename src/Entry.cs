@@ -461,7 +461,7 @@ namespace CollectionQualityOfLife
             ItemsRef(__instance) = items;
             // Pages are counted in groups of 8 items: 17 items give 3 pages, and 0 items give 0
             // pages.
-            TotalPagesRef(__instance) = Mathf.CeilToInt(items.Count / (float)8);
+            TotalPagesRef(__instance) = Mathf.CeilToInt(items.Count / 8f);
             // Math.Max keeps page 1 valid when the list is empty. Any page past the end is reset
             // to 1, both on the controller and in the saved last-viewed page.
             if (PageNumberRef(__instance) > Math.Max(1, TotalPagesRef(__instance)))
@@ -533,7 +533,7 @@ namespace CollectionQualityOfLife
                 // The outer panel is read from a private field; if it is null, the controller's
                 // own transform is the parent.
                 RectTransform panel = Traverse.Create(controller).Field("_outerPanelRT").GetValue<RectTransform>();
-                Transform root = panel != null ? (Transform)panel : controller.transform;
+                Transform root = panel != null ? panel : controller.transform;
                 if (root != null && root.Find("CollectionQualityOfLifeBar") != null
                     && root.Find("ShowButton") != null && root.Find("SortButton") != null)
                 {
@@ -560,7 +560,7 @@ namespace CollectionQualityOfLife
             RectTransform panel = controllerTraverse.Field("_outerPanelRT").GetValue<RectTransform>();
             TextMeshProUGUI pagesNumber = controllerTraverse.Field("_pagesNumberTMP").GetValue<TextMeshProUGUI>();
 
-            Transform parent = panel != null ? (Transform)panel : controller.transform;
+            Transform parent = panel != null ? panel : controller.transform;
             // Uses the page counter's font so the new text matches the screen, falling back to the
             // TextMeshPro default.
             TMP_FontAsset font = pagesNumber != null ? pagesNumber.font : TMP_Settings.defaultFontAsset;
